@@ -13,6 +13,7 @@ namespace NetworkIndexer.CoreExtensions.ServiceLocation
     {
         static ServiceLocator()
         {
+            Configure(config => config.ForSingletonOf<ServiceLocatorContext>().Use<ServiceLocatorContext>());
             //Bootstrap the service locator by first getting the configurations registered
             //from the bin path. Then create all those configs and act on them and then
             //get all instances of IServiceLocatorConfiguration. Then apply all those
@@ -35,6 +36,7 @@ namespace NetworkIndexer.CoreExtensions.ServiceLocation
 
         public static void ContextSensitiveType<T> (this ConfigurationExpression configure) where T : class 
         {
+            configure.For<T>().Use("context sensitive", c => c.GetInstance<T>(c.GetInstance<ServiceLocatorContext>().GetContext()));
         }
 
         public static CreatePluginFamilyExpression<TBaseType> 
@@ -94,7 +96,7 @@ namespace NetworkIndexer.CoreExtensions.ServiceLocation
         /// </summary>
         public static void IncludeConfigFile(this ConfigurationExpression configure, string configName)
         {
-            string configPath = string.Format(@"{0}\{1}.config", AppDomain.CurrentDomain.BaseDirectory, configName);
+            string configPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, configName + ".config");
 
             // If we have a configuration file to include, add it to the configuration
             if (File.Exists(configPath))
