@@ -53,20 +53,32 @@ namespace NetworkIndexer.CoreExtensions.Tests
         [Fact]
         public void ScansEachFolderOfThePrivateBinPath()
         {
-            var setup = new AppDomainSetup
+            var setups = new[]
             {
-                ApplicationBase = Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "empty")).FullName,
-                PrivateBinPath = AppDomain.CurrentDomain.BaseDirectory
+                new AppDomainSetup
+                {
+                    ApplicationBase = Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "empty")).FullName,
+                    PrivateBinPath = AppDomain.CurrentDomain.BaseDirectory
+                },
+                // A path relative to the application base, ending with a separator
+                new AppDomainSetup
+                {
+                    ApplicationBase = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".."),
+                    PrivateBinPath = "net48;"
+                }
             };
-            var domain = AppDomain.CreateDomain("PrivateBinPath", null, setup);
-            try
+            foreach (var setup in setups)
             {
-                var probe = (PlugInGreeterProbe)domain.CreateInstanceFromAndUnwrap(typeof(PlugInGreeterProbe).Assembly.Location, typeof(PlugInGreeterProbe).FullName);
-                Assert.Equal(typeof(PlugInGreeter).FullName, probe.GreeterType());
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
+                var domain = AppDomain.CreateDomain("PrivateBinPath", null, setup);
+                try
+                {
+                    var probe = (PlugInGreeterProbe)domain.CreateInstanceFromAndUnwrap(typeof(PlugInGreeterProbe).Assembly.Location, typeof(PlugInGreeterProbe).FullName);
+                    Assert.Equal(typeof(PlugInGreeter).FullName, probe.GreeterType());
+                }
+                finally
+                {
+                    AppDomain.Unload(domain);
+                }
             }
         }
 

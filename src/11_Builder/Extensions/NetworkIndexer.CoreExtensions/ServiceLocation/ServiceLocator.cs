@@ -112,12 +112,12 @@ namespace NetworkIndexer.CoreExtensions.ServiceLocation
             // Make sure we find non-executed configurations for plugins
             if (!string.IsNullOrEmpty(privateBinPath))
             {
-                var paths = privateBinPath.Split(';');
+                var paths = privateBinPath.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
                 foreach (var path in paths)
                 {
                     // Load assemblies from path
-                    scan.AssembliesFromPath(path);
+                    scan.AssembliesFromPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path));
                 }
             }
             else
