@@ -57,8 +57,7 @@ namespace NetworkIndexer.CoreExtensions.ServiceLocation
 
         public static IDisposable EnterContext(string context, object contextArguments)
         {
-            var contextService = GetInstance<ServiceLocatorContext>();
-            return contextService.EnterContext(context);
+            return GetInstance<ServiceLocatorContext>().EnterContext(context);
         }
 
         public static IList<T> GetAllInstances<T>()
